@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class BirthPanel : MonoBehaviour
+{
+
+    public void HideMe()
+    {
+        gameObject.SetActive(false);
+    }
+   
+}

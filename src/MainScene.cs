@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class MainScene : MonoBehaviour
+{
+    
+    
+    public GameObject cubeHolder;
+    
+
+    
+}
