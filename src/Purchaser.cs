@@ -156,21 +156,21 @@ public class Purchaser : MonoBehaviour, IStoreListener
         Debug.Log("OnInitialized: PASS");       
         m_StoreController = controller;
         m_StoreExtensionProvider = extensions;
-        int x = 0;
+        int index = 0;
         
         foreach (Product p in controller.products.all)
         {
-            if (x == 0)
+            if (index == 0)
             {
                 chessText = string.Empty + p.metadata.localizedPriceString;
                 chessSkinPriceText.text = chessText;
-                x = 1;
+                index = 1;
             }
-            else if(x == 1)
+            else if(index == 1)
             {
                 rubiksText = string.Empty + p.metadata.localizedPriceString;
                 rubikSkinPriceText.text = rubiksText;
-                x = 2;
+                index = 2;
             }
         }
 
