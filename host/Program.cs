@@ -26,7 +26,7 @@ public static class Program
 
     public static string Command(string line)
     {
-        float y = UnityEngine.Screen.height / 2f;
+        float y = Screen.height / 2f;
         var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         switch (words)
         {
@@ -44,7 +44,7 @@ public static class Program
             case ["rubik"]: holder.RubikSkin(); break;
             case ["restore"]: holder.pur.RestorePurchases(); break;
             case ["hide"]: holder.bornPanel.GetComponent<BirthPanel>().HideMe(); break;
-            default: return "Commands: tap [y] (0-" + UnityEngine.Screen.height + "), wait N, sound, skins, normal, chess, rubik, restore, hide";
+            default: return "Commands: tap [y] (0-" + Screen.height + "), wait N, sound, skins, normal, chess, rubik, restore, hide";
         }
         return Show();
     }
