@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine, not the engine: only the members src/ calls, plus the frame loop
-// (Engine.Frame), scene loading and plain box physics that the game's jobs need.
+// (Engine.Frame), scene loading and plain box physics that the game needs.
 using System;
 using System.Collections.Generic;
 using System.IO;
